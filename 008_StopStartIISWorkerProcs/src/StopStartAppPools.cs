@@ -67,7 +67,7 @@ namespace StopStartIISWorkerProcs
 
                 try
                 {
-                    var strProgram = string.Concat("\"", strAppcmdPath, "\"");
+                    var strProgram = strAppcmdPath;
                     Trace.WriteLine(string.Format("strProgram = {0}.", strProgram));
 
                     // Embedded double quotes are stripped so a pool name cannot close the quoted
