@@ -49,7 +49,15 @@ namespace InstallerHost
             if (mode == "installer")
             {
                 var installer = (Installer)Activator.CreateInstance(type);
-                installer.Context = new InstallContext(null, rest);
+                // Parsed as InstallUtil does (leading / or - dropped, case kept): Mono's own
+                // InstallContext keeps the slash in the name and lower-cases the value.
+                installer.Context = new InstallContext();
+                foreach (string arg in rest)
+                {
+                    string nameValue = arg.TrimStart('/', '-');
+                    int eq = nameValue.IndexOf('=');
+                    installer.Context.Parameters[eq < 0 ? nameValue : nameValue.Substring(0, eq)] = eq < 0 ? "true" : nameValue.Substring(eq + 1);
+                }
                 IDictionary state = new Hashtable();
                 if (entry == "Commit") installer.Install(state);     // InstallUtil commits what it installed
                 type.GetMethod(entry, new[] { typeof(IDictionary) }).Invoke(installer, new object[] { state });
