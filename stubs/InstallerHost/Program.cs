@@ -6,7 +6,8 @@
 //   MODE installer: ENTRY is Commit or Uninstall of an Installer class; ARGS are its CustomActionData
 //                   parameters (/name=value), handed over in its Context as InstallUtil does.
 //   MODE action:    ENTRY is a DTF [CustomAction] (static, one Session argument).
-//   MODE method:    ENTRY is a public method; a first uint parameter gets the install handle, ARGS the rest.
+//   MODE method:    ENTRY is a public method; a first uint parameter gets the install handle, ARGS the rest
+//                   (parameters left over get null).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -87,9 +88,10 @@ namespace InstallerHost
                 MethodInfo method = type.GetMethods().First(m => m.Name == entry && m.GetParameters().Length >= rest.Length);
                 ParameterInfo[] parameters = method.GetParameters();
                 var values = new List<object>();
-                if (parameters.Length == rest.Length + 1) values.Add(Convert.ChangeType(hInstall, parameters[0].ParameterType));
+                if (parameters.Length > 0 && parameters[0].ParameterType == typeof(uint)) values.Add(hInstall);
                 for (int p = 0; p < rest.Length; p++)
                     values.Add(Convert.ChangeType(rest[p], parameters[values.Count].ParameterType));
+                while (values.Count < parameters.Length) values.Add(null);   // not given (e.g. a log writer): null
                 object target = method.IsStatic ? null : Activator.CreateInstance(type);
                 result = method.Invoke(target, values.ToArray());
             }
