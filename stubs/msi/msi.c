@@ -23,7 +23,7 @@ typedef uint16_t WCHAR;
 #define INSTALLSTATE_UNKNOWN (-1)
 
 /* ---- handles: one table for every kind of object (sessions; other kinds, e.g. records, get their own HANDLE_ value) ---- */
-enum { HANDLE_SESSION = 1 };
+enum { HANDLE_SESSION = 1, HANDLE_RECORD };
 typedef struct { int kind; void *object; } Handle;
 static Handle *handles;
 static unsigned handle_count;
@@ -141,6 +141,66 @@ unsigned MsiSetFeatureStateW(unsigned hInstall, const WCHAR *szFeature, int iSta
         return ERROR_UNKNOWN_FEATURE;
     }
     g_tree_insert(session->features, feature, GINT_TO_POINTER(iState));
+    return ERROR_SUCCESS;
+}
+
+/* ---- records and messages, as DTF (Microsoft.Deployment.WindowsInstaller) uses them for Session.Log ---- */
+typedef struct { unsigned count; char **fields; } Record;      /* fields 0..count, 0 the format text */
+
+unsigned MsiCreateRecord(unsigned cParams)
+{
+    Record *record = g_new0(Record, 1);
+    record->count = cParams;
+    record->fields = g_new0(char *, cParams + 1);
+    return handle_new(HANDLE_RECORD, record);
+}
+
+unsigned MsiRecordGetFieldCount(unsigned hRecord)
+{
+    Record *record = handle_get(hRecord, HANDLE_RECORD);
+    return record ? record->count : (unsigned)-1;
+}
+
+unsigned MsiRecordSetStringW(unsigned hRecord, unsigned iField, const WCHAR *szValue)
+{
+    Record *record = handle_get(hRecord, HANDLE_RECORD);
+    if (!record) return ERROR_INVALID_HANDLE;
+    if (iField > record->count) return ERROR_INVALID_PARAMETER;
+    g_free(record->fields[iField]);
+    record->fields[iField] = szValue ? utf8(szValue) : NULL;
+    return ERROR_SUCCESS;
+}
+
+/* Messages go to the session's log, which here is standard output: "Log: TEXT", TEXT being field 0 of the
+   record (the caller's message) or, without one, the fields joined. */
+int MsiProcessMessage(unsigned hInstall, int eMessageType, unsigned hRecord)
+{
+    Record *record = handle_get(hRecord, HANDLE_RECORD);
+    if (!handle_get(hInstall, HANDLE_SESSION) || !record) return -1;
+    printf("Log: ");
+    if (record->fields[0]) printf("%s", record->fields[0]);
+    else for (unsigned i = 1; i <= record->count; i++) printf(i > 1 ? " %s" : "%s", record->fields[i] ? record->fields[i] : "");
+    printf("\n");
+    fflush(stdout);
+    return 1;                                  /* IDOK */
+}
+
+/* No run mode (scheduled, rollback, commit, ...) applies outside a running installation. */
+int MsiGetMode(unsigned hInstall, int eRunMode)
+{
+    return 0;
+}
+
+/* A record's handle frees the record; a session stays for the host, which prints it at the end. */
+unsigned MsiCloseHandle(unsigned hAny)
+{
+    Record *record = handle_get(hAny, HANDLE_RECORD);
+    if (record) {
+        for (unsigned i = 0; i <= record->count; i++) g_free(record->fields[i]);
+        g_free(record->fields);
+        g_free(record);
+        handles[hAny - 1].kind = 0;
+    }
     return ERROR_SUCCESS;
 }
 
