@@ -297,7 +297,7 @@ namespace Sage.Services
         strXmlFile = Path.Combine(GetAccActivationXmlDirectory(), "AccActivation.xml");
         WriteLogString(string.Format("strXmlFile='{0}'", strXmlFile));
         // Read in the locally-installed Solvinor product data.
-        Configuration config = Configuration.DeSerialize(strXmlFile);
+        zenneLin.Configuration config = zenneLin.Configuration.DeSerialize(strXmlFile);
         WriteLogString(string.Format("Configuration.DeSerialize() succeeded, config={0}", config.ToString()));
 
         //DeSerialize the product manifest.
