@@ -101,6 +101,8 @@ namespace InstallerHost
             Console.WriteLine("Result: {0}", list != null && !(result is string)
                 ? "{" + string.Join(", ", list.Cast<object>()) + "}" : Convert.ToString(result));
             StandInPrintSession(hInstall);
+            // Ends here: under Mono a later finalizer of a dialog's leftover message box would crash the exit.
+            Environment.Exit(0);
             return 0;
         }
 
