@@ -7,12 +7,7 @@ namespace WindowsInstaller
 {
 	public enum MsiOpenDatabaseMode
 	{
-		msiOpenDatabaseModeReadOnly = 0,
-		msiOpenDatabaseModeTransact = 1,
-		msiOpenDatabaseModeDirect = 2,
-		msiOpenDatabaseModeCreate = 3,
-		msiOpenDatabaseModeCreateDirect = 4,
-		msiOpenDatabaseModePatchFile = 32
+		msiOpenDatabaseModeReadOnly = 0
 	}
 
 	[ComImport, Guid("1E5A3F02-7C41-4B8A-9D6E-3A0C5B7D9E01"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
