@@ -8,5 +8,10 @@ export PATH="$root/bin/stubs:$PATH"        # stand-ins for the Windows programs 
 mkdir -p "$TEMP" "$MONO_REGISTRY_PATH"
 if [ -z "${DISPLAY:-}" ]; then             # a window needs an X display: start a virtual one
   export DISPLAY=:97
-  [ -e /tmp/.X11-unix/X97 ] || { Xvfb :97 -screen 0 1024x768x24 >/dev/null 2>&1 & sleep 1; }
+  pid=$(tr -d ' ' < /tmp/.X97-lock 2>/dev/null)
+  if ! grep -qs "^State:.*[RSD]" "/proc/${pid:-none}/status"; then   # none running: a lock or socket left by a dead one is stale
+    Xvfb :97 -screen 0 1024x768x24 >/dev/null 2>&1 &
+    for _ in $(seq 50); do [ "$(tr -d ' ' < /tmp/.X97-lock 2>/dev/null)" = "$!" ] && break; sleep 0.1; done
+    sleep 0.5
+  fi
 fi
