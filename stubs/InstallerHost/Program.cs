@@ -31,6 +31,9 @@ namespace InstallerHost
         [DllImport("msi.dll", EntryPoint = "StandInPrintSession")]
         static extern void StandInPrintSession(uint hInstall);
 
+        [DllImport("libc", EntryPoint = "_exit")]
+        static extern void ExitWithoutFinalizers(int status);
+
         public static int Main(string[] args)
         {
             string package = null;
@@ -101,8 +104,11 @@ namespace InstallerHost
             Console.WriteLine("Result: {0}", list != null && !(result is string)
                 ? "{" + string.Join(", ", list.Cast<object>()) + "}" : Convert.ToString(result));
             StandInPrintSession(hInstall);
-            // Ends here: under Mono a later finalizer of a dialog's leftover message box would crash the exit.
-            Environment.Exit(0);
+            // Ends the process without running finalizers (Mono's Environment.Exit runs them, and those of
+            // a dialog's leftover message box crash): the output is flushed first, as _exit does not.
+            Console.Out.Flush();
+            Console.Error.Flush();
+            ExitWithoutFinalizers(0);
             return 0;
         }
 
