@@ -7,14 +7,15 @@ namespace CustomActionLogging
     public class CALogging
     {
         /// <summary>
-        /// Closing the shared static writer here also ends logging for any other live instance.
+        /// Closes the shared static writer and clears it, so the next message from any other live
+        /// instance reopens the same file and appends to it.
         /// </summary>
         ~CALogging()
         {
             try {
                 if (_LogFileStream != null) {
                     _LogFileStream.Close();
-                    
+                    _LogFileStream = null;
                 }
                 return;
             }
@@ -24,6 +25,10 @@ namespace CustomActionLogging
         }
         public void WriteLogString(string strMessage, string strLogFileName){
             try {
+                if (_LogFileStream == null && _strLogFile != null) {
+                    // Closed by a collected instance: go on in the same file.
+                    _LogFileStream = File.AppendText(_strLogFile);
+                }
                 if (_LogFileStream == null) {
                     string logFileName = strLogFileName + ".log";
                     _strLogFile = Path.Combine(Environment.GetEnvironmentVariable("TEMP"), logFileName);

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Microsoft.Win32;
 using NUnit.Framework;
@@ -41,9 +43,33 @@ namespace SetVersionInPayrollRegFile.UnitTests
         {
             new ParseAndReplaceVersion().ReplaceVersionInRegFile(1, "", "12.5");
 
+            StringAssert.Contains("Support directory string is null or empty.", ReadLog());
+        }
+
+        [Test]
+        public void LoggingGoesOnAfterAnotherInstanceIsCollected()
+        {
+            LogFromInstanceLeftToCollector();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            int before = Regex.Matches(ReadLog(), "null or empty").Count;
+
+            new ParseAndReplaceVersion().ReplaceVersionInRegFile(1, null, "12.5");
+
+            Assert.AreEqual(before + 1, Regex.Matches(ReadLog(), "null or empty").Count);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static void LogFromInstanceLeftToCollector()
+        {
+            new ParseAndReplaceVersion().ReplaceVersionInRegFile(1, "", "12.5");
+        }
+
+        static string ReadLog()
+        {
             string log = Path.Combine(Environment.GetEnvironmentVariable("TEMP"), "SetVersionInPayrollRegFile.log");
             using (var reader = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-                StringAssert.Contains("Support directory string is null or empty.", reader.ReadToEnd());
+                return reader.ReadToEnd();
         }
     }
 }
