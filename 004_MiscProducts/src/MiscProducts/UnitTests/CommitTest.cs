@@ -7,15 +7,27 @@ namespace MiscProducts.UnitTests
 {
   public class CommitTest
   {
-    [Test] public void CommitWritesFoundProductsOnly()
+    static Suite Commit(string suiteName, string alphaVersion, string description)
     {
       var installer = new MiscProductsInstaller { Context = new InstallContext() };
-      foreach (string p in "MiscProductsXmlFile=MiscProducts.xml|productSuiteName=Job4|productVersion=9.2.0|commitalphaVersion=NotUsed|commitdescription=NotUsed|updateVersion= Update 1|SetActive=true".Split('|'))
+      foreach (string p in ("MiscProductsXmlFile=MiscProducts.xml|productSuiteName=" + suiteName + "|productVersion=9.2.0|commitalphaVersion=" + alphaVersion + "|commitdescription=" + description + "|updateVersion= Update 1|SetActive=true").Split('|'))
         installer.Context.Parameters[p.Split('=')[0]] = p.Split('=')[1];
       installer.Commit(new Hashtable());
-      Suite suite = new ProductManifest(true).GetSuite("Job4", "9.2");
+      return new ProductManifest(true).GetSuite(suiteName, "9.2");
+    }
+
+    [Test] public void CommitWritesFoundProductsOnly()
+    {
+      Suite suite = Commit("Job4", "NotUsed", "NotUsed");
       Product dt = suite.GetProduct("DT");
       Assert.That(new object[] { dt.CurrentVersion, dt.Version, dt.Active, suite.Products.Count }, Is.EqualTo(new object[] { "9.2.7.3", "9.2.0  Update 1", true, 1 }));
+    }
+
+    [Test] public void SpecialBuildOntoSuiteWithoutOneWritesItsValues()
+    {
+      Commit("Job4Special", "NotUsed", "NotUsed");
+      Suite suite = Commit("Job4Special", "A", "Special build");
+      Assert.That(suite.AlphaVersion + "/" + suite.Description, Is.EqualTo("A/Special build"));
     }
   }
 }

@@ -16,8 +16,8 @@ namespace Sage.Configuration
     {
       get
       {
-        RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Timberline\General", false);
-        return key.GetValue("Shared Directory").ToString();
+        using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Timberline\General", false))
+          return key.GetValue("Shared Directory").ToString();
       }
     }
   }

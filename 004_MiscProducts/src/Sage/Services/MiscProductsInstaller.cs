@@ -124,39 +124,41 @@ namespace Sage.Services
       string accountingFolder = String.Empty;
       try
       {
-        RegistryKey softwareKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Timberline\\General");
-        if (softwareKey != null)
+        using (RegistryKey softwareKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Timberline\\General"))
         {
-          object wsMode = null;
-          // Workstation Mode
-          wsMode = softwareKey.GetValue("WSInstallMode");
-          if (wsMode != null)
+          if (softwareKey != null)
           {
-            wsMode = softwareKey.GetValue("Workstation Directory");
+            object wsMode = null;
+            // Workstation Mode
+            wsMode = softwareKey.GetValue("WSInstallMode");
             if (wsMode != null)
             {
-              WriteLogString("Retrieving the Accounting folder from the Workstation Directory registry key.");
-              accountingFolder = wsMode.ToString();
-            }
-          }
-          else
-          {
-            // Without WSInstallMode, Workstation System Directory wins over System Directory. If
-            // neither is set, the result is empty.
-            wsMode = softwareKey.GetValue("Workstation System Directory");
-            if (wsMode == null)
-            {
-              wsMode = softwareKey.GetValue("System Directory");
+              wsMode = softwareKey.GetValue("Workstation Directory");
               if (wsMode != null)
               {
-                WriteLogString("Retrieving the Accounting folder from the System Directory registry key.");
+                WriteLogString("Retrieving the Accounting folder from the Workstation Directory registry key.");
                 accountingFolder = wsMode.ToString();
               }
             }
             else
             {
-              WriteLogString("Retrieving the Accounting folder from the Workstation System Directory registry key.");
-              accountingFolder = wsMode.ToString();
+              // Without WSInstallMode, Workstation System Directory wins over System Directory. If
+              // neither is set, the result is empty.
+              wsMode = softwareKey.GetValue("Workstation System Directory");
+              if (wsMode == null)
+              {
+                wsMode = softwareKey.GetValue("System Directory");
+                if (wsMode != null)
+                {
+                  WriteLogString("Retrieving the Accounting folder from the System Directory registry key.");
+                  accountingFolder = wsMode.ToString();
+                }
+              }
+              else
+              {
+                WriteLogString("Retrieving the Accounting folder from the Workstation System Directory registry key.");
+                accountingFolder = wsMode.ToString();
+              }
             }
           }
         }
@@ -179,13 +181,15 @@ namespace Sage.Services
 
       try
       {
-        RegistryKey softwareKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Timberline\\General");
-        if (softwareKey != null)
+        using (RegistryKey softwareKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Timberline\\General"))
         {
-          object installPath = softwareKey.GetValue("InstallationPath");
-          if (installPath != null)
+          if (softwareKey != null)
           {
-            estimatingFolder = installPath.ToString();
+            object installPath = softwareKey.GetValue("InstallationPath");
+            if (installPath != null)
+            {
+              estimatingFolder = installPath.ToString();
+            }
           }
         }
       }
@@ -211,11 +215,13 @@ namespace Sage.Services
 
       try
       {
-        RegistryKey softwareKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Timberline\\General");
-        if (softwareKey != null)
+        using (RegistryKey softwareKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Timberline\\General"))
         {
-          // A missing value makes ToString throw. The exception is caught, so the result is empty.
-          _sharedFolder = softwareKey.GetValue("Shared Directory").ToString();
+          if (softwareKey != null)
+          {
+            // A missing value makes ToString throw. The exception is caught, so the result is empty.
+            _sharedFolder = softwareKey.GetValue("Shared Directory").ToString();
+          }
         }
       }
       catch (Exception exc)
@@ -287,7 +293,8 @@ namespace Sage.Services
           {
             WriteLogString("Suite alpha version and description are the same.");
           }
-          else if (featureSuite.AlphaVersion == "" && featureSuite.Description == "")
+          else if (featureSuite.AlphaVersion == "" && featureSuite.Description == "" &&
+                   strAlphaVersion == "NotUsed" && strDescription == "NotUsed")
           {
             WriteLogString("Suite alpha version and description are empty.");
           }

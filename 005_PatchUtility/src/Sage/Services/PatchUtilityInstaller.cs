@@ -104,9 +104,9 @@ namespace Sage.Services
         // if this is for the XmlSerializer resolve, try to load the appropriate assembly.
         if (strDLL.EndsWith("XmlSerializers"))
         {
-          // This branch is for XmlSerializers assemblies; the dotted simple name gets ".dll" in
-          // place of its last segment.
-          strDLL = Path.ChangeExtension(strDLL, ".dll");
+          // This branch is for XmlSerializers assemblies; ".dll" is appended to the whole dotted
+          // simple name, so the serializer assembly is loaded, not the main one.
+          strDLL = string.Format("{0}.dll", strDLL);
         }
         else
         {
@@ -252,21 +252,23 @@ namespace Sage.Services
     /// <returns></returns>
     public bool IsThisAWorkstationInstall()
     {
-      RegistryKey genKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Solvinor\General");
       bool isWStation=false;
-      if (genKey != null)
+      using (RegistryKey genKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Solvinor\General"))
       {
-        // Only whether the value exists matters; its content is ignored.
-        object o = genKey.GetValue("WSInstallMode");
-        if (o != null)
+        if (genKey != null)
         {
-          WriteLogString("This is a workstation install.");
-          isWStation = true;
-        }
-        else
-        {
-          WriteLogString("This is not a workstation install.");
-          isWStation = false;
+          // Only whether the value exists matters; its content is ignored.
+          object o = genKey.GetValue("WSInstallMode");
+          if (o != null)
+          {
+            WriteLogString("This is a workstation install.");
+            isWStation = true;
+          }
+          else
+          {
+            WriteLogString("This is not a workstation install.");
+            isWStation = false;
+          }
         }
       }
       // A missing General key counts as a server install.
@@ -346,7 +348,9 @@ namespace Sage.Services
             WriteLogString("Suite alpha version and description are the same.");
           }
           else if (s.AlphaVersion == "" &&
-                   s.Description == "")
+                   s.Description == "" &&
+                   strAlphaVersion == "NotUsed" &&
+                   strDescription == "NotUsed")
           {
             WriteLogString("Suite alpha version and description are empty.");
           }
