@@ -142,8 +142,9 @@ namespace UpdateTsOfficeProductManifest
 				}
 				else
 				{
-					// This is caught below and only logged. Environment.ExitCode is not assigned
-					// on this path, so it stays 0.
+					// This is caught below and only logged; the exit code tells the installer that
+					// nothing was written, as StartMethod's own check does.
+					System.Environment.ExitCode = Convert.ToInt32(StartClass.exitCodeEnum.InvalidNumberOfParams);
 					throw new Exception("invalid # (" + args.Length.ToString() + ") of arguments");
 				}
 

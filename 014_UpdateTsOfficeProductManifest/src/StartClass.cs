@@ -437,10 +437,10 @@ namespace UpdateTsOfficeProductManifest
 
 				if (path.EndsWith("XmlSerializers"))
 				{
-					// ChangeExtension replaces the text after the last dot.
-					// "SupportDir\Foo.XmlSerializers" therefore becomes "SupportDir\Foo.dll", the
-					// main assembly rather than a separate serializer file.
-					path = System.IO.Path.ChangeExtension(path, ".dll");
+					// The whole dotted name keeps its segments: "SupportDir\Foo.XmlSerializers"
+					// becomes "SupportDir\Foo.XmlSerializers.dll", the serializer file, not the
+					// main assembly.
+					path = path + ".dll";
 				}
 				else
 				{

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using Microsoft.Win32;
 using NUnit.Framework;
@@ -31,6 +32,13 @@ namespace UpdateTsOfficeProductManifest.UnitTests
       Suite suite = manifest.GetSuite("Job14", "9.2");
       Assert.That(new object[] { exitCode, suite.GetProduct("DT").CurrentVersion, suite.GetProduct("TN").CurrentVersion, suite.Products.Count, ((SIMManagedProduct)suite.SIMManagedProducts[0]).Version, manifest.GetSuite("Job14", "9.1").GetProduct("TN").Active },
         Is.EqualTo(new object[] { 0, "9.2.7.3", "9.2.7.3", 2, "9.2.0.195.0", false }));
+    }
+
+    [Test] public void ProgramWithWrongNumberOfArgumentsExitsWithInvalidNumberOfParams()
+    {
+      Process program = Process.Start(new ProcessStartInfo("mono", "UpdateTsOfficeProductManifest.exe 9.2.0.195 Job14 MiscProducts.xml") { UseShellExecute = false });
+      program.WaitForExit();
+      Assert.That(program.ExitCode, Is.EqualTo((int)StartClass.exitCodeEnum.InvalidNumberOfParams));
     }
   }
 }
