@@ -140,10 +140,10 @@ namespace tsMsiActivationAccessor
 			{
 				String[] parsed = args.Name.Split(',');
 				String path = System.IO.Path.Combine(_supportDir, parsed[0]);
-				// XmlSerializers assembly names already contain a dot, so ChangeExtension is used
-				// to set ".dll". A plain "dll" suffix is appended to all other names.
+				// XmlSerializers assembly names already contain a dot, which must stay: ".dll" is
+				// appended to them as to all other names, so the serializer file is loaded.
 				if (path.EndsWith("XmlSerializers"))
-					path = System.IO.Path.ChangeExtension(path, ".dll");
+					path = String.Format("{0}.dll", path);
 				else
 					path = String.Format("{0}.dll", path);
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using NUnit.Framework;
 using zenneLin;
@@ -54,6 +55,16 @@ namespace tsMsiActivationAccessor.UnitTests
 				Assert.Greater(writer.BaseStream.Length, 0);
 			}
 			Assert.IsFalse(File.Exists(xml));
+		}
+
+		[Test]
+		public void SerializerAssemblyIsNotResolvedToTheMainAssembly()
+		{
+			// The support folder (here the current one) holds zenneLin.dll but no zenneLin.XmlSerializers.dll.
+			MethodInfo resolve = typeof(tsMsiFeatureMiscProductsAccessor).GetMethod("ResolveAssembly", BindingFlags.NonPublic | BindingFlags.Instance);
+			object resolved = resolve.Invoke(new tsMsiFeatureMiscProductsAccessor(),
+				new object[] { null, new ResolveEventArgs("zenneLin.XmlSerializers, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null") });
+			Assert.IsNull(resolved);
 		}
 	}
 }

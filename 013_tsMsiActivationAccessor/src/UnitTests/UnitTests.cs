@@ -51,26 +51,31 @@ namespace tsMsiActivationAccessor.UnitTests
 		}
 
 		/// <summary>
-		/// Compares the files line by line and stops at the end of either file. A file that is only
-		/// a prefix of the other one therefore passes. The readers are not closed when a mismatch
-		/// throws.
+		/// Compares the files line by line; a file with lines left after the end of the other one
+		/// differs too. The readers are closed however the comparison ends.
 		/// </summary>
 		public void Compare(string _file1, string _file2)
 		{
 			string line1, line2;
-			StreamReader file1 = new StreamReader(_file1);
-			StreamReader file2 = new StreamReader(_file2);
-			// The second file is read only when the first one still has a line left.
-			while((line1 = file1.ReadLine()) != null 
-				&& (line2 = file2.ReadLine()) != null)
+			using(StreamReader file1 = new StreamReader(_file1))
+			using(StreamReader file2 = new StreamReader(_file2))
 			{
-				if(line1 != line2)
+				// The second file is read only when the first one still has a line left.
+				while((line1 = file1.ReadLine()) != null 
+					&& (line2 = file2.ReadLine()) != null)
+				{
+					if(line1 != line2)
+					{
+						throw new System.Exception(String.Format("{0} and {1} are NOT the same!", _file1, _file2));
+					}
+				}
+				if(line1 != null || file2.ReadLine() != null)
 				{
 					throw new System.Exception(String.Format("{0} and {1} are NOT the same!", _file1, _file2));
 				}
+				file1.Close();
+				file2.Close();
 			}
-			file1.Close();
-			file2.Close();
 		}
 
 		[Test]
