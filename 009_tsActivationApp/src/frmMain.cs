@@ -98,7 +98,7 @@ namespace tsActivationApp
 		}
 
 		/// <summary>
-		/// Closes the log but does not call the base Dispose.
+		/// Closes the log, unhooks the assembly resolver and releases the form's resources.
 		/// </summary>
 		protected override void Dispose( bool disposing )
 		{
@@ -114,6 +114,8 @@ namespace tsActivationApp
 				{
 					Trace.WriteLine(@"frmMain Dispose -- catch");
 				}
+				AppDomain.CurrentDomain.AssemblyResolve -= new System.ResolveEventHandler(ResolveAssembly);
+				base.Dispose( disposing );
 		}
 
 		public int[] ShowActivationDialog(UInt32 hInstall, 
