@@ -156,8 +156,11 @@ namespace tsActivationGrid
 		/// </summary>
 		public void RefreshGridFromData()
 		{
-			// Needs Initialize first: _config is dereferenced without a null check. Refresh pushes
-			// list changes to the bound grid.
+			// Before Initialize there is nothing to refresh. Refresh pushes list changes to the
+			// bound grid.
+			if (_config == null)
+				return;
+
 			CurrencyManager cm = this.BindingContext[_config.AccountingApps] as CurrencyManager;
 			if (cm != null)
 			{
@@ -601,7 +604,7 @@ namespace tsActivationGrid
 				// Get current mouse position
 				Point p = new Point(e.X, e.Y); 
 				Point hookedPoint = this._baseDataBoundGrid.PointToScreen(p);
-				Form.ActiveForm.PointToClient(hookedPoint);
+				Form.ActiveForm?.PointToClient(hookedPoint);
 
 				// Determine cell index based on the position of the mouse
 				int nRow, nCol;
@@ -787,13 +790,23 @@ namespace tsActivationGrid
 			if (e.Control && e.Shift && e.KeyCode == System.Windows.Forms.Keys.F10)
 			{
 				// Create Dialog
-				OpenFileDialog opDlg = new OpenFileDialog();
-				opDlg.Filter = "*.xml|*.xml";
-
-				// Handle
-				if (opDlg.ShowDialog() == DialogResult.OK)
+				using (OpenFileDialog opDlg = new OpenFileDialog())
 				{
-					LoadActivationFile(opDlg.FileName);
+					opDlg.Filter = "*.xml|*.xml";
+
+					// Handle
+					if (opDlg.ShowDialog() == DialogResult.OK)
+					{
+						// As with a dropped file, a file that cannot be read is reported, not thrown.
+						try
+						{
+							LoadActivationFile(opDlg.FileName);
+						}
+						catch
+						{
+							MessageBox.Show(this, "Could not extract activation information from the file.", this.Parent.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+						}
+					}
 				}
 			}
 		}

@@ -66,6 +66,22 @@ namespace tsActivationGrid.UnitTests
 			Application.DoEvents();
 		}
 
+		/// <summary>
+		/// A modal dialog runs its own loop: a timer in it hands each other open form to answer.
+		/// </summary>
+		Timer AnswerModalForms(Action<Form> answer)
+		{
+			Timer timer = new Timer();
+			timer.Interval = 200;
+			timer.Tick += delegate
+			{
+				foreach (Form f in Application.OpenForms)
+					if (f != _form) { answer(f); break; }
+			};
+			timer.Start();
+			return timer;
+		}
+
 		[Test]
 		public void EnteredCodeIsRefusedAndShownRedWithMarkerAndTip()
 		{
@@ -116,23 +132,44 @@ namespace tsActivationGrid.UnitTests
 			App(3).ActivationCode = "12345";
 			Show();
 			int shown = 0;
-			// The message box is modal: a timer in its loop counts and closes it.
-			Timer timer = new Timer();
-			timer.Interval = 200;
-			timer.Tick += delegate
-			{
-				foreach (Form f in Application.OpenForms)
-					if (f != _form) { shown++; f.Close(); break; }
-			};
-			timer.Start();
-
-			bool valid = _ctl.ValidateActivationInfo(null);
-			timer.Dispose();
+			bool valid;
+			using (AnswerModalForms(f => { shown++; f.Close(); }))
+				valid = _ctl.ValidateActivationInfo(null);
 
 			Assert.That(valid, Is.False);
 			Assert.That(shown, Is.EqualTo(1));
 			Assert.That(Grid.CurrentCell.RowIndex, Is.EqualTo(4));
 			Assert.That(Grid.CurrentCellAddress.X + 1, Is.EqualTo(Grid.NameToColIndex("ActivationCode")));
+		}
+
+		[Test]
+		public void ValidationBeforeInitializeShowsTheMessageOnly()
+		{
+			int shown = 0;
+			using (AnswerModalForms(f => { shown++; f.Close(); }))
+				Assert.That(_ctl.ValidateActivationInfo(null), Is.False);
+			Assert.That(shown, Is.EqualTo(1));
+		}
+
+		[Test]
+		public void UnreadableFileChosenWithCtrlShiftF10IsReported()
+		{
+			Show();
+			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+			File.WriteAllText(file, "not xml");
+			int shown = 0;
+			// The open dialog gets the file name typed and Open pressed; the message box is closed.
+			using (AnswerModalForms(f =>
+			{
+				if (f.Text != "Open") { shown++; f.Close(); return; }
+				f.ActiveControl.Text = file;
+				foreach (Control c in f.Controls)
+					if (c is Button && c.Text == "Open") ((Button)c).PerformClick();
+			}))
+				Call("_baseDataBoundGrid_KeyDown", null, new KeyEventArgs(Keys.Control | Keys.Shift | Keys.F10));
+			File.Delete(file);
+
+			Assert.That(shown, Is.EqualTo(1));
 		}
 
 		[Test]
