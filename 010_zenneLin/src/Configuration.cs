@@ -58,10 +58,11 @@ namespace zenneLin
       public void Serialize(string xmlFileName)
       {
          XmlSerializer xmlSerialize = new XmlSerializer(typeof(Configuration) );
-         XmlTextWriter textWriter = new XmlTextWriter(xmlFileName, Encoding.Default);
-
-         xmlSerialize.Serialize(textWriter, this);       
-         textWriter.Close();
+         using (XmlTextWriter textWriter = new XmlTextWriter(xmlFileName, Encoding.Default))
+         {
+            xmlSerialize.Serialize(textWriter, this);       
+            textWriter.Close();
+         }
       }
 
       /// <summary>
@@ -76,16 +77,19 @@ namespace zenneLin
 
          XmlSerializer xmlSerialize = new XmlSerializer(typeof(Configuration) );
          Trace.WriteLine(String.Format("xsSerialize={0}", xmlSerialize.ToString()));
-         XmlTextReader xtrReader = new XmlTextReader(xmlFileName);
-         // Turning off the resolver stops the reader from fetching external DTDs or entities named
-         // in the configuration file.
-         xtrReader.XmlResolver = null;
-         Trace.WriteLine(String.Format("xtrReader={0}", xtrReader.ToString()));
-         // The cast assumes the root element is Configuration; any other root makes Deserialize
-         // throw before the loop below runs.
-         Configuration returnVal = (Configuration)xmlSerialize.Deserialize(xtrReader);
-         Trace.WriteLine(String.Format("returnVal={0}", returnVal.ToString()));
-         xtrReader.Close();
+         Configuration returnVal;
+         using (XmlTextReader xtrReader = new XmlTextReader(xmlFileName))
+         {
+            // Turning off the resolver stops the reader from fetching external DTDs or entities named
+            // in the configuration file.
+            xtrReader.XmlResolver = null;
+            Trace.WriteLine(String.Format("xtrReader={0}", xtrReader.ToString()));
+            // The cast assumes the root element is Configuration; any other root makes Deserialize
+            // throw before the loop below runs, and the using block still closes the reader.
+            returnVal = (Configuration)xmlSerialize.Deserialize(xtrReader);
+            Trace.WriteLine(String.Format("returnVal={0}", returnVal.ToString()));
+            xtrReader.Close();
+         }
 
          // We need access to the nums uses and activation codes that come with the installation
          // so that we can repopulate these fields if the user tries to insert empty strings

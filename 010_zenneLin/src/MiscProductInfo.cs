@@ -43,10 +43,11 @@ namespace zenneLin
          XmlSerializer xmlSerialize = new XmlSerializer(typeof(MiscProductInfo) );
          // Encoding.Default is the system ANSI code page, so the file bytes depend on the machine
          // that writes them.
-         XmlTextWriter textWriter = new XmlTextWriter(xmlFileName, Encoding.Default);
-
-         xmlSerialize.Serialize(textWriter, this);       
-         textWriter.Close();
+         using (XmlTextWriter textWriter = new XmlTextWriter(xmlFileName, Encoding.Default))
+         {
+            xmlSerialize.Serialize(textWriter, this);       
+            textWriter.Close();
+         }
       }
 
       /// <summary>
@@ -59,15 +60,17 @@ namespace zenneLin
          Trace.WriteLine("=> zenneLin.MiscProductInfo.DeSerialize()");
          XmlSerializer xmlSerialize = new XmlSerializer(typeof(MiscProductInfo) );
          Trace.WriteLine(String.Format("xsSerialize={0}", xmlSerialize.ToString()));
-         XmlTextReader xtrReader = new XmlTextReader(xmlFileName);
-         // A null resolver keeps the reader from loading external resources named in the file.
-         xtrReader.XmlResolver = null;
-         Trace.WriteLine(String.Format("xtrReader={0}", xtrReader.ToString()));
-         MiscProductInfo returnVal = (MiscProductInfo)xmlSerialize.Deserialize(xtrReader);
-         Trace.WriteLine(String.Format("returnVal={0}", returnVal.ToString()));
-         xtrReader.Close();
-         // The reader is not closed if Deserialize throws, because there is no try/finally.
-         return returnVal;
+         using (XmlTextReader xtrReader = new XmlTextReader(xmlFileName))
+         {
+            // A null resolver keeps the reader from loading external resources named in the file.
+            xtrReader.XmlResolver = null;
+            Trace.WriteLine(String.Format("xtrReader={0}", xtrReader.ToString()));
+            MiscProductInfo returnVal = (MiscProductInfo)xmlSerialize.Deserialize(xtrReader);
+            Trace.WriteLine(String.Format("returnVal={0}", returnVal.ToString()));
+            xtrReader.Close();
+            // The using block closes the reader when Deserialize throws too.
+            return returnVal;
+         }
       }
    }
 

@@ -40,29 +40,34 @@ namespace zenneLin.UnitTests
       }
 
       /// <summary>
-      /// Throws on the first line that differs. Lines after the end of the shorter file are never
-      /// compared, so a file that only adds or drops trailing lines still passes.
+      /// Throws on the first line that differs, or when one file has lines left after the end of
+      /// the other. The readers are closed however the comparison ends.
       /// </summary>
       private void CompareFiles(string file1, string file2)
       {
          string s1;
          string s2;
-         StreamReader readerFile1 = new StreamReader(file1);
-         StreamReader readerFile2 = new StreamReader(file2);
-
-         // Read to the end of the file with the DesktopActivationConfig.xml in it.
-         while( ( s1 = readerFile1.ReadLine() ) != null && (s2 = readerFile2.ReadLine()) != null)
+         using (StreamReader readerFile1 = new StreamReader(file1))
+         using (StreamReader readerFile2 = new StreamReader(file2))
          {
-            // While we aren't at the end of either file, keep reading the other and 
-            // comparing it to the line we just read.  If they are ever different, 
-            // throw an error.
-            if( s1 != s2 )
+            // Read to the end of the file with the DesktopActivationConfig.xml in it.
+            while( ( s1 = readerFile1.ReadLine() ) != null && (s2 = readerFile2.ReadLine()) != null)
+            {
+               // While we aren't at the end of either file, keep reading the other and 
+               // comparing it to the line we just read.  If they are ever different, 
+               // throw an error.
+               if( s1 != s2 )
+               {
+                  throw new Exception(String.Format("{0} and {1} are NOT the same!", file1, file2));
+               }
+            }
+            if( s1 != null || readerFile2.ReadLine() != null )
             {
                throw new Exception(String.Format("{0} and {1} are NOT the same!", file1, file2));
             }
+            readerFile1.Close();
+            readerFile2.Close();
          }
-         readerFile1.Close();
-         readerFile2.Close();
       }
 
 		[Test]
@@ -188,15 +193,33 @@ namespace zenneLin.UnitTests
             }
          }
          Trace.Flush();
-         // Closing Trace closes every listener added so far, the one from the fail test included.
+         // Closing Trace closes every listener still added.
          Trace.Close();
       }
+
+      private TextWriterTraceListener _traceListener;
 
       private void AddTraceListener(string filename)
       {
          // Add logging
          TextWriterTraceListener myTextListener = new TextWriterTraceListener(File.Create(filename));
          Trace.Listeners.Add(myTextListener);
+         _traceListener = myTextListener;
+      }
+
+      /// <summary>
+      /// Each test's log listener is removed and closed after it, whether the test passed or not,
+      /// so no later trace goes into its file.
+      /// </summary>
+      [TearDown]
+      public void RemoveTraceListener()
+      {
+         if (_traceListener != null)
+         {
+            Trace.Listeners.Remove(_traceListener);
+            _traceListener.Close();
+            _traceListener = null;
+         }
       }
 
 		[Test]
