@@ -47,14 +47,16 @@ namespace Sage.Tools
       {
         // Read-only access; this runs each time the property is read, so LoadData hits the
         // registry twice.
-        RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\Timberline\General", false);
-        if (key == null)
-          throw new Exception("Northwind General Registry key does not exist.");
-        object o = key.GetValue("Application Data Directory");
-        if (o == null)
-          throw new Exception("System Directory Key in Northwind General Registry does not exits.");
-        // A value of a non-string registry type would make this cast throw.
-        return (string)o;
+        using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\Timberline\General", false))
+        {
+          if (key == null)
+            throw new Exception("Northwind General Registry key does not exist.");
+          object o = key.GetValue("Application Data Directory");
+          if (o == null)
+            throw new Exception("System Directory Key in Northwind General Registry does not exits.");
+          // A value of a non-string registry type would make this cast throw.
+          return (string)o;
+        }
       }
     }
 

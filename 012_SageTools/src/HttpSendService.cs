@@ -48,8 +48,10 @@ namespace Sage.Tools
 			Stream stream = req.GetRequestStream();
       stream.Write(data, 0, data.Length);
 			stream.Close();
-			// The response is requested only so the POST completes; its body is never read.
+			// The response is requested only so the POST completes; its body is never read, and
+			// closing it releases the connection.
 			WebResponse response = req.GetResponse();
+			response.Close();
 		}
 
 	}
