@@ -142,10 +142,7 @@ namespace tsMsiActivationAccessor
 				String path = System.IO.Path.Combine(_supportDir, parsed[0]);
 				// XmlSerializers assembly names already contain a dot, which must stay: ".dll" is
 				// appended to them as to all other names, so the serializer file is loaded.
-				if (path.EndsWith("XmlSerializers"))
-					path = String.Format("{0}.dll", path);
-				else
-					path = String.Format("{0}.dll", path);
+				path = String.Format("{0}.dll", path);
 
 				return System.Reflection.Assembly.LoadFrom(path);
 			}

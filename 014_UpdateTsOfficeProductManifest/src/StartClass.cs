@@ -435,17 +435,10 @@ namespace UpdateTsOfficeProductManifest
 
 				string path = System.IO.Path.Combine(SupportDir, parts[0]);
 
-				if (path.EndsWith("XmlSerializers"))
-				{
-					// The whole dotted name keeps its segments: "SupportDir\Foo.XmlSerializers"
-					// becomes "SupportDir\Foo.XmlSerializers.dll", the serializer file, not the
-					// main assembly.
-					path = path + ".dll";
-				}
-				else
-				{
-					 path = path + ".dll";
-				}
+				// The whole dotted name keeps its segments: "SupportDir\Foo.XmlSerializers"
+				// becomes "SupportDir\Foo.XmlSerializers.dll", the serializer file, not the
+				// main assembly.
+				path = path + ".dll";
 
 				WriteLogString("Assembly path is " + path);
 				return Assembly.LoadFrom(path);

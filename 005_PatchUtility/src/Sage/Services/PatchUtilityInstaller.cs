@@ -101,17 +101,9 @@ namespace Sage.Services
         string[] assemblyPart = args.Name.Split(new char[] { ',' });
         string strDLL = Path.Combine(Path.GetDirectoryName(this.GetType().Assembly.Location), assemblyPart[0]);
 
-        // if this is for the XmlSerializer resolve, try to load the appropriate assembly.
-        if (strDLL.EndsWith("XmlSerializers"))
-        {
-          // This branch is for XmlSerializers assemblies; ".dll" is appended to the whole dotted
-          // simple name, so the serializer assembly is loaded, not the main one.
-          strDLL = string.Format("{0}.dll", strDLL);
-        }
-        else
-        {
-          strDLL = string.Format("{0}.dll", strDLL);
-        }
+        // ".dll" is appended to the whole simple name, dots included, so an XmlSerializers request
+        // loads the serializer assembly, not the main one.
+        strDLL = string.Format("{0}.dll", strDLL);
         WriteLogString(string.Format("ResolveAssembly path: {0}", strDLL));
         // Only the folder of this installer's own assembly is searched; a missing file is logged
         // and null returned, so the runtime reports the failure.
